@@ -65,6 +65,10 @@ public class NoticeTests
         var hidden = new GameObject("Hidden").AddComponent<Image>();
         hidden.transform.SetParent(cursor.transform, false);
         hidden.enabled = false;
+        var inactive = new GameObject("Inactive");
+        inactive.transform.SetParent(cursor.transform, false);
+        inactive.SetActive(false);
+        var inInactive = inactive.AddComponent<Image>();
         var pointer = new GameObject("pointer").AddComponent<Renderer>();
         Object.DontDestroyOnLoad(cursor);
         Object.DontDestroyOnLoad(pointer);
@@ -72,6 +76,7 @@ public class NoticeTests
         SceneManager.LoadScene("Main");
         Assert.False(visible.enabled);
         Assert.False(pointer.enabled);
+        Assert.True(inInactive.enabled);
         // The game shows its cursor again
         visible.enabled = pointer.enabled = true;
         Application.Frame();

@@ -24,10 +24,6 @@ namespace UnityEngine
                 go.parent?.children.Remove(go);
                 GameObject.all.Remove(go);
             }
-            else if (obj is Component component)
-            {
-                component.gameObject.components.Remove(component);
-            }
             obj.destroyed = true;
         }
 
