@@ -59,16 +59,17 @@ public class NoticeTests
     {
         var cursor = new GameObject("GameCursor");
         cursor.AddComponent<MenuCursor>();
-        var arrow = new GameObject("Arrow");
-        arrow.transform.SetParent(cursor.transform, false);
-        var visible = arrow.AddComponent<Image>();
-        var hidden = new GameObject("Hidden").AddComponent<Image>();
-        hidden.transform.SetParent(cursor.transform, false);
+        Image CursorGraphic(string name)
+        {
+            var image = new GameObject(name).AddComponent<Image>();
+            image.transform.SetParent(cursor.transform, false);
+            return image;
+        }
+        var visible = CursorGraphic("Arrow");
+        var hidden = CursorGraphic("Hidden");
         hidden.enabled = false;
-        var inactive = new GameObject("Inactive");
-        inactive.transform.SetParent(cursor.transform, false);
-        inactive.SetActive(false);
-        var inInactive = inactive.AddComponent<Image>();
+        var inInactive = CursorGraphic("Inactive");
+        inInactive.gameObject.SetActive(false);
         var pointer = new GameObject("pointer").AddComponent<Renderer>();
         Object.DontDestroyOnLoad(cursor);
         Object.DontDestroyOnLoad(pointer);
