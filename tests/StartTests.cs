@@ -15,7 +15,7 @@ public class StartTests
     static string Game(params string[] pluginFolders)
     {
         string game = Directory.CreateTempSubdirectory("rpkp-game").FullName;
-        string plugins = Path.Combine(game, "BepInEx", "plugins");
+        string plugins = Plugins(game);
         Directory.CreateDirectory(Config(game));
         foreach (var folder in pluginFolders.Append("RPKP")) Directory.CreateDirectory(Path.Combine(plugins, folder));
         foreach (var file in TargetFiles.Append("RPKP_Safety.dll").Append("RPKP_Translation_Patcher.dll"))
@@ -24,6 +24,8 @@ public class StartTests
     }
 
     static string Config(string game) => Path.Combine(game, "BepInEx", "config");
+    static string Plugins(string game) => Path.Combine(game, "BepInEx", "plugins");
+    static string Localizations(string game) => Path.Combine(game, "REPO_Data", "StreamingAssets", "Localizations");
 
     static string Run(string game, string input)
     {
@@ -72,7 +74,7 @@ public class StartTests
         Assert.Contains(ok, Run(game, ""));
 
         // Without MKP the file is a leftover: warned of and deleted
-        Directory.Delete(Path.Combine(game, "BepInEx", "plugins", "lanmetro-MKP"));
+        Directory.Delete(Path.Combine(Plugins(game), "lanmetro-MKP"));
         string log = Run(game, "");
         Assert.Contains("[Warning:RPKP_Safety] MKP 모드가 없지만 잔여 구성 파일이 남아있습니다, 성능 개선을 위해 제거합니다.", log);
         Assert.Contains($"경로: {inConfig}", log);
@@ -85,7 +87,7 @@ public class StartTests
         // RPKP's own folder counts among the others
         string game = Game("lanmetro-MKP", "A");
         Assert.Contains("[Warning:RPKP_Safety] 현재 모드 구성이 MKP 확장팩을 필요로 하지 않습니다", Run(game, ""));
-        Directory.CreateDirectory(Path.Combine(game, "BepInEx", "plugins", "B"));
+        Directory.CreateDirectory(Path.Combine(Plugins(game), "B"));
         Assert.Contains("[Info   :RPKP_Safety] MKP 확장팩이 있고 다른 모드가 4개 이상 있습니다. 정상입니다", Run(game, ""));
     }
 
@@ -105,7 +107,6 @@ public class StartTests
     public void TranslationFilesAreInstalledThenRemovedOnceAtQuitOrProcessExit()
     {
         string game = Game();
-        string localizations = Path.Combine(game, "REPO_Data", "StreamingAssets", "Localizations");
         string log = Run(game, "quit\n");
         Assert.Contains("[RPKP] OnApplicationQuit 감지됨.", log);
         Assert.Contains("[RPKP] AppDomain.ProcessExit 감지됨.", log);
@@ -115,14 +116,14 @@ public class StartTests
             Assert.Equal(1, Count(log, $"[Info   :RPKP_Translation_Patcher] 제거 완료: {file}\n"));
         }
         Assert.DoesNotContain("제거할 파일이 없습니다", log);
-        Assert.Empty(Directory.GetFiles(localizations));
+        Assert.Empty(Directory.GetFiles(Localizations(game)));
 
         // Killed rather than quit: ProcessExit alone removes them
         log = Run(game, "");
         Assert.DoesNotContain("OnApplicationQuit", log);
         Assert.Contains("[RPKP] AppDomain.ProcessExit 감지됨.", log);
         Assert.Equal(TargetFiles.Length, Count(log, "제거 완료: "));
-        Assert.Empty(Directory.GetFiles(localizations));
+        Assert.Empty(Directory.GetFiles(Localizations(game)));
     }
 
     [Fact]
@@ -134,13 +135,13 @@ public class StartTests
         string text = File.ReadAllText(cfg);
         Assert.Contains("[General]\n## true: 게임을 종료하면 설치한 번역 파일을 제거합니다.", text);
         File.WriteAllText(cfg, text.Replace("DeleteProtocol = True", "DeleteProtocol = false"));
-        File.Delete(Path.Combine(game, "BepInEx", "plugins", "RPKP", "HUD.tsv"));
+        File.Delete(Path.Combine(Plugins(game), "RPKP", "HUD.tsv"));
 
         string log = Run(game, "quit\n");
         Assert.Contains("[Warning:RPKP_Translation_Patcher] 파일을 찾지 못했습니다: HUD.tsv", log);
         Assert.Equal(1, Count(log, "DeleteProtocol이 false이므로 번역 파일을 남겨둡니다."));
         Assert.DoesNotContain("제거 완료", log);
-        var kept = Directory.GetFiles(Path.Combine(game, "REPO_Data", "StreamingAssets", "Localizations")).Select(Path.GetFileName);
+        var kept = Directory.GetFiles(Localizations(game)).Select(Path.GetFileName);
         Assert.Equal(TargetFiles.Where(f => f != "HUD.tsv").OrderBy(f => f), kept.OrderBy(f => f));
     }
 
