@@ -34,7 +34,7 @@ public class RPKP_Safety : BaseUnityPlugin
             var allErrors = new List<string>();
 
             // --- Config 디렉터리에서 "Mod Korean Patch.txt" 검사 ---
-            var mkpHasMod = folderNames.Contains("lanmetro-MKP");
+            var hasMkpMod = folderNames.Contains("lanmetro-MKP");
             string configPath = GetConfigRootPath();
 
             string configFileFound = null;
@@ -63,11 +63,11 @@ public class RPKP_Safety : BaseUnityPlugin
 
             // Both flags together give four cases; no MKP and no file is the only one that logs
             // nothing.
-            if (mkpHasMod && !string.IsNullOrEmpty(configFileFound))
+            if (hasMkpMod && !string.IsNullOrEmpty(configFileFound))
             {
                 Logger.LogInfo("MKP 모드가 있고 요구 구성 파일이 존재합니다, 정상입니다.");
             }
-            else if (!mkpHasMod && !string.IsNullOrEmpty(configFileFound))
+            else if (!hasMkpMod && !string.IsNullOrEmpty(configFileFound))
             {
                 string msg = "MKP 모드가 없지만 잔여 구성 파일이 남아있습니다, 성능 개선을 위해 제거합니다.";
                 Logger.LogWarning(msg);
@@ -84,7 +84,7 @@ public class RPKP_Safety : BaseUnityPlugin
                     allErrors.Add(deleteMsg);
                 }
             }
-            else if (mkpHasMod && string.IsNullOrEmpty(configFileFound))
+            else if (hasMkpMod && string.IsNullOrEmpty(configFileFound))
             {
                 string msg = "MKP 모드가 있으나 요구 구성 파일이 누락되었습니다. MKP를 재설치해주세요.";
                 Logger.LogError(msg);
@@ -94,7 +94,7 @@ public class RPKP_Safety : BaseUnityPlugin
 
             // --- RPKP 확장팩 존재/필요 검사 ---
             // folderNames 에는 이미 모든 플러그인 폴더명이 캐시되어 있음
-            if (mkpHasMod)
+            if (hasMkpMod)
             {
                 // The count uses a case-insensitive compare, but folderNames.Contains above is
                 // case-sensitive (default HashSet comparer), so a folder spelled with different
@@ -324,13 +324,13 @@ public class RPKP_Safety : BaseUnityPlugin
         {
             // The BepInEx path properties are read inside try blocks so a failure here falls back
             // instead of aborting the whole check.
-            var bepRoot = BepInEx.Paths.ConfigPath; // BepInEx/config
-            if (!string.IsNullOrEmpty(bepRoot) && Directory.Exists(bepRoot)) return bepRoot;
+            var bepConfigPath = BepInEx.Paths.ConfigPath; // BepInEx/config
+            if (!string.IsNullOrEmpty(bepConfigPath) && Directory.Exists(bepConfigPath)) return bepConfigPath;
         }
         catch { }
 
         // fallback: BepInEx 루트 아래 config 시도
-        return TryFallbackConfigRpkpPath();
+        return TryFallbackConfigPath();
     }
 
     private string TryFallbackPluginPath()
@@ -358,7 +358,7 @@ public class RPKP_Safety : BaseUnityPlugin
     }
 
     // fallback: BepInEx 루트 아래 config 폴더를 찾아 반환
-    private string TryFallbackConfigRpkpPath()
+    private string TryFallbackConfigPath()
     {
         try
         {
@@ -374,12 +374,12 @@ public class RPKP_Safety : BaseUnityPlugin
         // 마지막으로 현재 plugins 경로의 상위에서 BepInEx/config 찾기 시도
         try
         {
-            var pp = TryFallbackPluginPath();
-            if (!string.IsNullOrEmpty(pp))
+            var pluginPath = TryFallbackPluginPath();
+            if (!string.IsNullOrEmpty(pluginPath))
             {
                 // Assumes plugins sits directly under the BepInEx root, so its parent is taken as
                 // that root.
-                var maybeRoot = Path.GetDirectoryName(pp); // BepInEx
+                var maybeRoot = Path.GetDirectoryName(pluginPath); // BepInEx
                 if (!string.IsNullOrEmpty(maybeRoot))
                 {
                     var cfg = Path.Combine(maybeRoot, "config");
