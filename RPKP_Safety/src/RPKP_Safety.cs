@@ -107,8 +107,7 @@ public class RPKP_Safety : BaseUnityPlugin
                 if (otherCount > 2)
                 {
                     // 정상 (MKP + 다른 모드가 3개 이상)
-                    var okMsg = "MKP 확장팩이 있고 다른 모드가 4개 이상 있습니다. 정상입니다";
-                    Logger.LogInfo(okMsg);
+                    Logger.LogInfo("MKP 확장팩이 있고 다른 모드가 4개 이상 있습니다. 정상입니다");
                 }
                 else
                 {
