@@ -254,7 +254,7 @@ public class RPKP_Translation_Patcher : BaseUnityPlugin
         _noticeCursor.pivot = new Vector2(0f, 1f);
         // Twice the texture size in both axes; together with point filtering each source pixel
         // shows as a 2x2 block.
-        _noticeCursor.sizeDelta = new Vector2(24f, CursorPixels.Length * 2f);
+        _noticeCursor.sizeDelta = new Vector2(CursorWidth * 2f, CursorPixels.Length * 2f);
 
         button.onClick.AddListener(() =>
         {
