@@ -117,7 +117,7 @@ public class RPKP_Safety : BaseUnityPlugin
                     allErrors.Add(warnMsg);
                 }
             }
-            // mkpHasMod가 false일 때는 출력 없음
+            // hasMkpMod가 false일 때는 출력 없음
 
             // --- Config 디렉터리에서 Translation 폴더 검사 ---
             if (!string.IsNullOrEmpty(configPath) && Directory.Exists(configPath))
